@@ -124,13 +124,9 @@ namespace SqlServerStandIn
                         }
                     }
                 }
-                catch (EndOfStreamException)
-                {
-                    // 客户端关闭连接
-                }
                 catch (IOException)
                 {
-                    // 连接中断
+                    // 客户端关闭或中断连接（含 EndOfStreamException）
                 }
             }
         }
