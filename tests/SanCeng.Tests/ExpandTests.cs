@@ -59,6 +59,13 @@ namespace ZensaLix.SanCeng.Tests
             Assert.Equal(40, people[2].Age);
             Assert.Equal("Eve", people[4].Name);
             Assert.Equal(0, people[4].Age);
+
+            // 列名大小写不同，或没有对应的属性
+            DataTable other = new DataTable();
+            other.Columns.Add("name");
+            other.Columns.Add("Note");
+            other.Rows.Add("Fay", "x");
+            Assert.Equal("Fay", Assert.Single(other.ToList<Person>()).Name);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace ZensaLix.SanCeng.Tests
             int port = new SqlServerStandIn.TdsServer(Path.Combine(AppContext.BaseDirectory, "sample.json")).Start(0);
             Conn = "Data Source=127.0.0.1," + port + ";Initial Catalog=Demo;User ID=sa;Password=sa";
             Assert.Equal(0, Program.Main(new[] { Conn, Dir, "Demo", "Dept", "Users" }));
-            Assert.Equal(0, Program.Main(new[] { Conn, EmptyNamespaceDir, "", "Users", "--partial" }));
+            Assert.Equal(0, Program.Main(new[] { Conn, EmptyNamespaceDir, "", "Users", "Order  Line", "--partial" }));
         }
 
         public string Read(params string[] path)
@@ -70,7 +70,17 @@ namespace ZensaLix.SanCeng.Tests
             Assert.Matches(@"@Bio\s+nvarchar\(Max\)", users);
 
             string dept = generated.Read("DAL", "Demo", "SqlCmd", "ProDept.sql");
-            Assert.Contains("INSERT INTO Dept([Id],[Name])", dept);
+            Assert.Contains("INSERT INTO Dept([Name],[Id])", dept);
+            Assert.Matches(@"\[Name\]= @Name\s+where \[Id\]= @Id", dept);
+            Assert.Contains("delete Dept where [Id]= @Id", dept);
+            Assert.Matches(@"@Id\s+varchar\(36\)", dept);
+
+            // 递增列在最后、float 列
+            string line = File.ReadAllText(Path.Combine(generated.EmptyNamespaceDir, "DAL", "SqlCmd", "ProOrder  Line.sql"));
+            Assert.Contains("([Qty]) ", line);
+            Assert.Contains("(@Qty)", line);
+            Assert.Matches(@"\[Qty\]= @Qty\s+where", line);
+            Assert.Matches(@"@Qty\s+float\(53\) ", line);
         }
 
         [Fact]
@@ -83,6 +93,11 @@ namespace ZensaLix.SanCeng.Tests
 
             string dept = generated.Read("DAL", "Demo", "Dept.cs");
             Assert.Contains("model.Id=Guid.Parse(", dept);
+
+            // 存储过程名去掉表名中的分隔符
+            string line = File.ReadAllText(Path.Combine(generated.EmptyNamespaceDir, "DAL", "Order  Line.cs"));
+            Assert.Contains("\"ProOrderLine\",parmsDic", line);
+            Assert.Contains("cmd.CommandText = \"ProOrderLine\";", line);
         }
 
         [Fact]
@@ -101,7 +116,7 @@ namespace ZensaLix.SanCeng.Tests
             Assert.Contains("public partial class Users", model);
             Assert.True(File.Exists(Path.Combine(dir, "DAL", "SqlCmd", "ProUsers.sql")));
             Assert.True(File.Exists(Path.Combine(dir, "DAL", "Users.cs")));
-            Assert.True(File.Exists(Path.Combine(dir, "BLL", "Users.cs")));
+            Assert.Contains("DAL.DeptDAL Dept = new DAL.DeptDAL();", File.ReadAllText(Path.Combine(dir, "BLL", "Users.cs")));
 
             TextWriter console = Console.Out;
             StringWriter output = new StringWriter();
@@ -115,6 +130,7 @@ namespace ZensaLix.SanCeng.Tests
                 Console.SetOut(console);
             }
             Assert.StartsWith("Usage: SanCeng <connection string> <output folder> <namespace> <table>", output.ToString());
+            Assert.Equal(1, Program.Main(new[] { generated.Conn, dir, "", "Missing" }));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using DBUtility;
 
 namespace ZensaLix.SanCeng
 {
@@ -24,6 +25,11 @@ namespace ZensaLix.SanCeng
                 if (args[i] == "--partial")
                 {
                     continue;
+                }
+                if (DBU.GetDBU.GetTableInfo(args[i], args[0]).Rows.Count == 0)
+                {
+                    Console.Error.WriteLine(args[i] + ": table not found");
+                    return 1;
                 }
                 sanCeng.Model(args[1], args[i], args[2], args[0], isPartial);
                 sanCeng.SqlCmd(args[1], args[i], args[2], args[0]);

@@ -75,6 +75,7 @@ namespace ZensaLix.SanCeng
             }
             builder.Append("--WITH ENCRYPTION --如果要加密 请去掉此行注释\r\n\tAS\r\n\tBEGIN\r\n        IF @Action=1 \r\n\t        BEGIN   ");
             int num2 = -1;
+            int key = 0;
             System.Data.DataRowCollection rows2 = table.Rows;
             for (int j = 0; j < rows2.Count; j++)
             {
@@ -82,19 +83,21 @@ namespace ZensaLix.SanCeng
                 {
                     continue;
                 }
+                key = j;
                 bool is_identity = DBU.GetDBU.IsIdentityAdd( DefaultConn, TableName, rows2[j]["name"].ToString());
                 if (is_identity)
                 {
                     num2 = j;
                 }
             }
+            int last = (num2 == rows2.Count - 1) ? rows2.Count - 2 : rows2.Count - 1;
             builder.Append("\n           INSERT INTO " + TableName + "(");
             for (int j = 0; j < rows2.Count; j++)
             {
                 if (j != num2)
                 {
                     builder.Append("[" + rows2[j]["name"].ToString() + "]");
-                    if (j != (rows2.Count - 1))
+                    if (j != last)
                     {
                         builder.Append(",");
                     }
@@ -106,13 +109,14 @@ namespace ZensaLix.SanCeng
                 if (j != num2)
                 {
                     builder.Append("@" + rows2[j]["name"].ToString());
-                    if (j != (rows2.Count - 1))
+                    if (j != last)
                     {
                         builder.Append(",");
                     }
                 }
             }
-            num2 = (num2 > -1) ? num2 : 0;
+            num2 = (num2 > -1) ? num2 : key;
+            last = (num2 == rows2.Count - 1) ? rows2.Count - 2 : rows2.Count - 1;
 
             builder.Append(")\n");
             builder.Append("/*返回Id*/\n               return @@identity \n");
@@ -127,7 +131,7 @@ namespace ZensaLix.SanCeng
                 if (j != num2)
                 {
                     builder.Append("                            [" + rows2[j]["name"].ToString() + "]= @" + rows2[j]["name"].ToString());
-                    if (j != (rows2.Count - 1))
+                    if (j != last)
                     {
                         builder.Append(",");
                     }
@@ -177,7 +181,7 @@ namespace ZensaLix.SanCeng
             builder.Append("        public int InsertUpdate(DbAction action," + TableName + "  model) \n {\n");
             builder.Append(" try{");
             builder.Append(ItemList(table, TableName));
-            builder.Append("         return DBUtility.SqlHelper.ExecuteNonQuery(connnectString,CommandType.StoredProcedure,\"Pro" + TableName + "\",parmsDic);\n");
+            builder.Append("         return DBUtility.SqlHelper.ExecuteNonQuery(connnectString,CommandType.StoredProcedure,\"Pro" + TableName.Replace(Common.SplitStr(), "") + "\",parmsDic);\n");
             builder.Append("}\r\n            catch (Exception ex)\r\n            {\r\n                //  异常处理\r\n                 throw new DataException(\"" + TableName + "_InsertUpdate_Error\", ex);\r\n                return -1;\r\n            }");
             builder.Append("        }\n");
             builder.Append("\n          #endregion \n");
@@ -192,7 +196,7 @@ namespace ZensaLix.SanCeng
             builderBatchUpdate.Append("\n}\n");
 
             builderBatchUpdate.Append("public int BatchUpdate(List<Model." + TableName + "> detailList){\n");
-            builderBatchUpdate.Append("try\r\n            {\r\n                List<TransactionCommand> liCmds = new List<TransactionCommand>();\r\n                Model."+TableName+" d = new  Model."+TableName+"();\r\n                for (int i = 0; i < detailList.Count; i++)\r\n                {\r\n                    d = detailList[i];                   \r\n                    TransactionCommand cmd = new TransactionCommand();\r\n                    cmd.CommandText = \"Pro"+TableName+"\";\r\n                    cmd.CommandType = CommandType.StoredProcedure;\r\n                    cmd.parmsDic = this.ModelToDic(d);\r\n                    liCmds.Add(cmd);\r\n                }\r\n                return DBUtility.SqlHelper.ExecuteTransaction(connnectString,liCmds)?1:-1;\r\n            }\r\n            catch (Exception ex)\r\n            {  \r\n                //  异常处理\r\n                \r\n                 throw new DataException(\"" + TableName + "_BatchUpdate_Error\", ex);\r\n                return -1;\r\n            }");
+            builderBatchUpdate.Append("try\r\n            {\r\n                List<TransactionCommand> liCmds = new List<TransactionCommand>();\r\n                Model."+TableName+" d = new  Model."+TableName+"();\r\n                for (int i = 0; i < detailList.Count; i++)\r\n                {\r\n                    d = detailList[i];                   \r\n                    TransactionCommand cmd = new TransactionCommand();\r\n                    cmd.CommandText = \"Pro"+TableName.Replace(Common.SplitStr(), "")+"\";\r\n                    cmd.CommandType = CommandType.StoredProcedure;\r\n                    cmd.parmsDic = this.ModelToDic(d);\r\n                    liCmds.Add(cmd);\r\n                }\r\n                return DBUtility.SqlHelper.ExecuteTransaction(connnectString,liCmds)?1:-1;\r\n            }\r\n            catch (Exception ex)\r\n            {  \r\n                //  异常处理\r\n                \r\n                 throw new DataException(\"" + TableName + "_BatchUpdate_Error\", ex);\r\n                return -1;\r\n            }");
 
             builderBatchUpdate.Append("\n}\n #endregion \n");
             builder.Append(builderBatchUpdate);
@@ -296,7 +300,7 @@ builderInsertUpdate.Append("public int InsertUpdate(Model." + TableName + " mode
                 if (!listdaldefine.Contains(TableName2))
                 {
                     listdaldefine.Add(TableName2);
-                    strdaldefine = NameSpace + ".DAL." + TableName2 + "DAL " + TableName2 + " = new " + NameSpace + ".DAL." + TableName2 + "DAL();\n";
+                    strdaldefine = (string.IsNullOrEmpty(NameSpace) ? "" : NameSpace + ".") + "DAL." + TableName2 + "DAL " + TableName2 + " = new " + (string.IsNullOrEmpty(NameSpace) ? "" : NameSpace + ".") + "DAL." + TableName2 + "DAL();\n";
                     builderInsertUpdate.Append(strdaldefine);
                 }
                 string strIfModelIsnullerror = "/// " + (-liststrIfModelIsnullerror.Count - 2) + "   列 " + (dw["ChildCol"].ToString() + " 关联的" + TableName2 + "不存在");
@@ -338,7 +342,7 @@ builderInsertUpdate.Append("public int InsertUpdate(Model." + TableName + " mode
                 if (!listdaldefine.Contains(TableName2))
                 {
                     listdaldefine.Add(TableName2);
-                    strdaldefine = NameSpace + ".DAL." + TableName2 + "DAL " + TableName2 + " = new " + NameSpace + ".DAL." + TableName2 + "DAL();\n";
+                    strdaldefine = (string.IsNullOrEmpty(NameSpace) ? "" : NameSpace + ".") + "DAL." + TableName2 + "DAL " + TableName2 + " = new " + (string.IsNullOrEmpty(NameSpace) ? "" : NameSpace + ".") + "DAL." + TableName2 + "DAL();\n";
                     builderInsertUpdate.Append(strdaldefine);
                 }
                 string strIfModelIsnullerror = "/// " + (-liststrIfModelIsnullerror.Count - 2) + "   列 " + (dw["ChildCol"].ToString() + " 关联的" + TableName2 + "不存在");

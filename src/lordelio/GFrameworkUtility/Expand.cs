@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Reflection;
 
 public static class Expand
 {
@@ -139,7 +140,7 @@ public static class Expand
             case "bigint":
                 return "bigint ";
             case "uniqueidentifier":
-                return "varchar(32) ";
+                return "varchar(36) ";
             case "date":
                 return "date ";
             case "datetime":
@@ -155,7 +156,7 @@ public static class Expand
             case "decimal":
                 return "decimal(" + ((str.Trim().ToLower().Split(',')[1] == "2^31-1") ? "Max" : str.Trim().ToLower().Split(',')[1]) + ",2) ";
             case "float":
-                return "float(" + ((str.Trim().ToLower().Split(',')[1] == "2^31-1") ? "Max" : str.Trim().ToLower().Split(',')[1]) + ",2) ";
+                return "float(" + ((str.Trim().ToLower().Split(',')[1] == "2^31-1") ? "Max" : str.Trim().ToLower().Split(',')[1]) + ") ";
             case "bit":
             case "bool":
                 return " bit ";
@@ -262,7 +263,9 @@ public static class Expand
             {
                 if (dt.Rows[i][column.ColumnName] == null || string.IsNullOrEmpty(dt.Rows[i][column.ColumnName].ToString()))
                     continue;
-                var pro = instance.GetType().GetProperty(column.ColumnName);
+                var pro = instance.GetType().GetProperty(column.ColumnName) ?? instance.GetType().GetProperty(column.ColumnName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                if (pro == null)
+                    continue;
                 pro.SetValue(instance, dt.Rows[i][column.ColumnName], null);
             }
             list.Add(instance);
