@@ -74,29 +74,28 @@ namespace ZensaLix.SanCeng
                 builder.Append(" \n");
             }
             builder.Append("--WITH ENCRYPTION --如果要加密 请去掉此行注释\r\n\tAS\r\n\tBEGIN\r\n        IF @Action=1 \r\n\t        BEGIN   ");
-            int num2 = -1;
-            int key = 0;
-            System.Data.DataRowCollection rows2 = table.Rows;
-            for (int j = 0; j < rows2.Count; j++)
+            int skipIndex = -1;
+            int keyIndex = 0;
+            System.Data.DataRowCollection rows = table.Rows;
+            for (int j = 0; j < rows.Count; j++)
             {
-                if (((int)rows2[j]["is_identity1"]) != 1)
+                if (((int)rows[j]["is_identity1"]) != 1)
                 {
                     continue;
                 }
-                key = j;
-                bool is_identity = DBU.GetDBU.IsIdentityAdd( DefaultConn, TableName, rows2[j]["name"].ToString());
-                if (is_identity)
+                keyIndex = j;
+                if (DBU.GetDBU.IsIdentityAdd(DefaultConn, TableName, rows[j]["name"].ToString()))
                 {
-                    num2 = j;
+                    skipIndex = j;
                 }
             }
-            int last = (num2 == rows2.Count - 1) ? rows2.Count - 2 : rows2.Count - 1;
+            int last = (skipIndex == rows.Count - 1) ? rows.Count - 2 : rows.Count - 1;
             builder.Append("\n           INSERT INTO " + TableName + "(");
-            for (int j = 0; j < rows2.Count; j++)
+            for (int j = 0; j < rows.Count; j++)
             {
-                if (j != num2)
+                if (j != skipIndex)
                 {
-                    builder.Append("[" + rows2[j]["name"].ToString() + "]");
+                    builder.Append("[" + rows[j]["name"].ToString() + "]");
                     if (j != last)
                     {
                         builder.Append(",");
@@ -104,19 +103,19 @@ namespace ZensaLix.SanCeng
                 }
             }
             builder.Append(") \n                 VALUES \n               (");
-            for (int j = 0; j < rows2.Count; j++)
+            for (int j = 0; j < rows.Count; j++)
             {
-                if (j != num2)
+                if (j != skipIndex)
                 {
-                    builder.Append("@" + rows2[j]["name"].ToString());
+                    builder.Append("@" + rows[j]["name"].ToString());
                     if (j != last)
                     {
                         builder.Append(",");
                     }
                 }
             }
-            num2 = (num2 > -1) ? num2 : key;
-            last = (num2 == rows2.Count - 1) ? rows2.Count - 2 : rows2.Count - 1;
+            skipIndex = (skipIndex > -1) ? skipIndex : keyIndex;
+            last = (skipIndex == rows.Count - 1) ? rows.Count - 2 : rows.Count - 1;
 
             builder.Append(")\n");
             builder.Append("/*返回Id*/\n               return @@identity \n");
@@ -125,12 +124,12 @@ namespace ZensaLix.SanCeng
 
             builder.Append(" if @Action=0\r\n                       begin\r\n            ");
             builder.Append("\n                      update " + TableName + " set ");
-            for (int j = 0; j < rows2.Count; j++)
+            for (int j = 0; j < rows.Count; j++)
             {
 
-                if (j != num2)
+                if (j != skipIndex)
                 {
-                    builder.Append("                            [" + rows2[j]["name"].ToString() + "]= @" + rows2[j]["name"].ToString());
+                    builder.Append("                            [" + rows[j]["name"].ToString() + "]= @" + rows[j]["name"].ToString());
                     if (j != last)
                     {
                         builder.Append(",");
@@ -138,10 +137,10 @@ namespace ZensaLix.SanCeng
                     builder.Append("\n");
                 }
             }
-            string str2 = rows2[num2]["name"].ToString().Trim();
-            builder.Append("                        where [" + str2 + "]= @" + str2);
+            string keyName = rows[skipIndex]["name"].ToString().Trim();
+            builder.Append("                        where [" + keyName + "]= @" + keyName);
             builder.Append("        \r\n                        end\r\n                        else\r\n                            begin "+ 
-                " delete " + TableName + " where [" + str2 + "]= @" + str2 + "\r\n                            end  \r\n                      end\r\n                end");
+                " delete " + TableName + " where [" + keyName + "]= @" + keyName + "\r\n                            end  \r\n                      end\r\n                end");
             Common.Write(path + "/DAL/" + NameSpace + "/SqlCmd", "Pro" + TableName, "sql", builder.ToString());
         }
        #endregion
