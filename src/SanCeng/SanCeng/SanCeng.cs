@@ -26,28 +26,27 @@ namespace ZensaLix.SanCeng
                 builder.Append("public class " + TableName.Trim() + " \n {");
             }
 
-            string str = "  ";
-            string str2 = "  ";
+            string nullableMark = "  ";
+            string keyLabel = "  ";
             foreach (DataRow row in table.Rows)
             {
-                str2 = " ";
-                str = " ";
+                keyLabel = " ";
+                nullableMark = " ";
                 if (!Expand.ToModel(row["Type"].ToString()).Trim().ToLower().Contains("string"))
                 {
-                    str = ((bool)row["is_nullable"]) ? "?  " : " ";
+                    nullableMark = ((bool)row["is_nullable"]) ? "?  " : " ";
                 }
                 if (((int)row["is_identity1"]) == 1)
                 {
-                    str2 = "主键";
-                    bool is_identity = DBU.GetDBU.IsIdentityAdd(DefaultConn, TableName, row["name"].ToString());
-                    if (is_identity)
+                    keyLabel = "主键";
+                    if (DBU.GetDBU.IsIdentityAdd(DefaultConn, TableName, row["name"].ToString()))
                     {
-                        str2 = "递增主键";
+                        keyLabel = "递增主键";
                     }
                 }
                 builder.Append("\n           /// <summary>\n" + 
-                                  " /// " + row["description"] + ((bool)row["is_nullable"] ? "[字段可以为空]" : "") + str2 + "\n/// </summary>\n");
-                builder.Append("            public " + Expand.ToModel(row["Type"].ToString()) + str + " " + row["name"] + " { set; get; }\n");
+                                  " /// " + row["description"] + ((bool)row["is_nullable"] ? "[字段可以为空]" : "") + keyLabel + "\n/// </summary>\n");
+                builder.Append("            public " + Expand.ToModel(row["Type"].ToString()) + nullableMark + " " + row["name"] + " { set; get; }\n");
             }
             builder.Append("     }\n}");
             Common.Write(path + "/Model/" + NameSpace, TableName, builder.ToString());
