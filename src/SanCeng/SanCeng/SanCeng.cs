@@ -149,16 +149,16 @@ namespace ZensaLix.SanCeng
         {
             DataTable table = DBU.GetDBU.GetTableInfo(TableName, DefaultConn);
             StringBuilder builder = new StringBuilder();
-            int num = -1;
+            int keyIndex = -1;
             System.Data.DataRowCollection rows = table.Rows;
             for (int i = 0; i < rows.Count; i++)
             {
                 if (((int)rows[i]["is_identity1"]) == 1)
                 {
-                    num = i;
+                    keyIndex = i;
                 }
             }
-            num = (num > -1) ? num : 0;
+            keyIndex = (keyIndex > -1) ? keyIndex : 0;
 
             string dalclassName = TableName + "DAL";
             builder.Append("using System;\r\nusing System.Collections.Generic;\r\nusing System.Linq;\r\nusing System.Text;\r\nusing System.Data;\r\nusing System.IO;\r\nusing System.Data.SqlClient;\r\nusing System.Web.Caching;\r\nusing DBUtility;");
@@ -199,11 +199,11 @@ namespace ZensaLix.SanCeng
             builderBatchUpdate.Append("\n}\n #endregion \n");
             builder.Append(builderBatchUpdate);
             builder.Append("\n          #region Delete 删除操作");
-            builder.Append("\n           /// <param name=\"" + table.Rows[num]["name"].ToString() + "\">需要传递的参数[" + table.Rows[num]["description"].ToString() + "]</param>");
+            builder.Append("\n           /// <param name=\"" + table.Rows[keyIndex]["name"].ToString() + "\">需要传递的参数[" + table.Rows[keyIndex]["description"].ToString() + "]</param>");
             builder.Append("\n           /// <returns>返回受影响的行数 Int 类型</returns>\n");
-            builder.Append("             public int Delete(" + Expand.ToModel(table.Rows[num]["Type"].ToString()) + " " + table.Rows[num]["name"].ToString() + ")\n       {\n");
+            builder.Append("             public int Delete(" + Expand.ToModel(table.Rows[keyIndex]["Type"].ToString()) + " " + table.Rows[keyIndex]["name"].ToString() + ")\n       {\n");
 
-            string keyName = table.Rows[num]["name"].ToString();
+            string keyName = table.Rows[keyIndex]["name"].ToString();
 
             builder.Append(" try{");
             builder.Append("\n        string strdel = \"delete " + TableName + " where [" + keyName + "]=@" + keyName + "\";\n");
@@ -215,9 +215,9 @@ namespace ZensaLix.SanCeng
             builder.Append("\n          #endregion \n");
 
             builder.Append("\n          #region  GetOne 查询某一个的详情 返回Model");
-            builder.Append("\n           /// <param name=\"" + table.Rows[num]["name"].ToString() + "\">需要传递的参数[" + table.Rows[num]["description"].ToString() + "]</param>");
+            builder.Append("\n           /// <param name=\"" + table.Rows[keyIndex]["name"].ToString() + "\">需要传递的参数[" + table.Rows[keyIndex]["description"].ToString() + "]</param>");
             builder.Append("\n           /// <returns>返回 Model</returns>\n");
-            builder.Append("             public " + TableName + " GetOne(" + Expand.ToModel(table.Rows[num]["Type"].ToString()) + " " + table.Rows[num]["name"].ToString() + ")\n       {");
+            builder.Append("             public " + TableName + " GetOne(" + Expand.ToModel(table.Rows[keyIndex]["Type"].ToString()) + " " + table.Rows[keyIndex]["name"].ToString() + ")\n       {");
 
 
             builder.Append(" try{");
@@ -256,16 +256,16 @@ namespace ZensaLix.SanCeng
             StringBuilder builder = new StringBuilder();
            
             DataTable table = DBU.GetDBU.GetTableInfo(TableName, DefaultConn);
-            int num = -1;
+            int keyIndex = -1;
             System.Data.DataRowCollection rows = table.Rows;
             for (int i = 0; i < rows.Count; i++)
             {
                 if (((int)rows[i]["is_identity1"]) == 1)
                 {
-                    num = i;
+                    keyIndex = i;
                 }
             }
-            num = (num > -1) ? num : 0;
+            keyIndex = (keyIndex > -1) ? keyIndex : 0;
 
             string BLLClassName = TableName + "BLL";
             builder.Append("using System;\r\nusing System.Collections.Generic;\r\nusing System.Linq;\r\nusing System.Text;\r\nusing System.Data;\r\nusing System.IO;\r\nusing log4net;///日志处理\r\nusing System.Data.SqlClient;\r\nusing DBUtility;\r\n");
@@ -372,11 +372,11 @@ builderInsertUpdate.Append("public int InsertUpdate(Model." + TableName + " mode
             StringBuilder builderDelete = new StringBuilder();
 
                    builderDelete.Append("\n\n          #region Delete 删除操作");
-                    builderDelete.Append("\n           /// <param name=\"" + table.Rows[num]["name"].ToString() + "\">要删除的实例的" + table.Rows[num]["name"].ToString() + "</param>");
+                    builderDelete.Append("\n           /// <param name=\"" + table.Rows[keyIndex]["name"].ToString() + "\">要删除的实例的" + table.Rows[keyIndex]["name"].ToString() + "</param>");
                     builderDelete.Append("\n           /// <returns>大于等于 0 成功;否则失败</returns>");
-                    builderDelete.Append("\n           public int Delete(" + Expand.ToModel(table.Rows[num]["Type"].ToString()) + " " + table.Rows[num]["name"].ToString() + "){\n");
+                    builderDelete.Append("\n           public int Delete(" + Expand.ToModel(table.Rows[keyIndex]["Type"].ToString()) + " " + table.Rows[keyIndex]["name"].ToString() + "){\n");
                     builderDelete.Append("\r\n            try\r\n            { ");
-                    builderDelete.Append("\n          return dal.Delete(" + table.Rows[num]["name"].ToString() + ");}\n");
+                    builderDelete.Append("\n          return dal.Delete(" + table.Rows[keyIndex]["name"].ToString() + ");}\n");
                     builderDelete.Append("\r\n            catch (Exception ex)\r\n            {           \r\n                 logger.Error(\"" + TableName + "Delete\",ex);//写入日志\r\n                return -1;\r\n            }");
                     builderDelete.Append("}\n");
                     builderDelete.Append("#endregion \n");
@@ -389,11 +389,11 @@ builderInsertUpdate.Append("public int InsertUpdate(Model." + TableName + " mode
             StringBuilder builderGetOne = new StringBuilder();
            
                    builderGetOne.Append("\n          #region GetOne 获取其中的一个");
-                    builderGetOne.Append("\n           /// <param name=\"" + table.Rows[num]["name"].ToString() + "\">要获取的实例的" + table.Rows[num]["name"].ToString() + "</param>");
+                    builderGetOne.Append("\n           /// <param name=\"" + table.Rows[keyIndex]["name"].ToString() + "\">要获取的实例的" + table.Rows[keyIndex]["name"].ToString() + "</param>");
                     builderGetOne.Append("\n           /// <returns>返回 Model ，或者是 null</returns>");
-                    builderGetOne.Append("\n           public Model." + TableName + " getOne(" + Expand.ToModel(table.Rows[num]["Type"].ToString()) + " " + table.Rows[num]["name"].ToString() + "){\n");
+                    builderGetOne.Append("\n           public Model." + TableName + " getOne(" + Expand.ToModel(table.Rows[keyIndex]["Type"].ToString()) + " " + table.Rows[keyIndex]["name"].ToString() + "){\n");
                     builderGetOne.Append(" try\r\n            { ");
-                    builderGetOne.Append("\n          return dal.GetOne(" + table.Rows[num]["name"].ToString() + ");}\n");
+                    builderGetOne.Append("\n          return dal.GetOne(" + table.Rows[keyIndex]["name"].ToString() + ");}\n");
                     builderGetOne.Append("\r\n            catch (Exception ex)\r\n            {           \r\n                //错误异常抛出   \r\n                logger.Error(\"" + TableName + "GetOne\",ex);//写入日志\r\n                return null;\r\n            }");
                     builderGetOne.Append("\n}\n");
                     builderGetOne.Append("#endregion \n");
@@ -496,24 +496,23 @@ builderInsertUpdate.Append("public int InsertUpdate(Model." + TableName + " mode
         private string ItemListDic(DataTable table, string TableName, string DefaultConn)
         {
 
-            int num = -1;
+            int identityIndex = -1;
             System.Data.DataRowCollection rows = table.Rows;
             for (int i = 0; i < rows.Count; i++)
             {
                 if (((int)rows[i]["is_identity1"]) == 1)
                 {
-                    bool is_identity = DBU.GetDBU.IsIdentityAdd(DefaultConn, TableName, rows[i]["name"].ToString());
-                    if (is_identity)
+                    if (DBU.GetDBU.IsIdentityAdd(DefaultConn, TableName, rows[i]["name"].ToString()))
                     {
-                        num = i;
+                        identityIndex = i;
                     }
                 }
             }
             StringBuilder builder = new StringBuilder();
             builder.Append("          Dictionary<string, object> parmsDic = new Dictionary<string, object>();\n ");
-            if (num > -1)
+            if (identityIndex > -1)
             {
-                builder.Append("              parmsDic.Add(\"@Action\", model." + table.Rows[num]["name"] + ">0?0:1);\n");
+                builder.Append("              parmsDic.Add(\"@Action\", model." + table.Rows[identityIndex]["name"] + ">0?0:1);\n");
             }
             else
             {
