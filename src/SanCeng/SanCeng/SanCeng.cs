@@ -317,10 +317,9 @@ builderInsertUpdate.Append("public int InsertUpdate(Model." + TableName + " mode
             builder.Append("\n           /// <returns>大于等于 0 成功;否则失败</returns>\n");
 
 
-            foreach (string key in liststrIfModelIsnullerror)
+            foreach (string comment in liststrIfModelIsnullerror)
             {
-                string value = key;
-                builder.Append(value + "\n");
+                builder.Append(comment + "\n");
             }
             builderInsertUpdate.Append("\n#endregion\n");
           builder.Append( builderInsertUpdate);
@@ -358,10 +357,9 @@ builderInsertUpdate.Append("public int InsertUpdate(Model." + TableName + " mode
             builder.Append("\n           /// <returns>大于等于 0 成功;否则失败</returns>\n");
 
 
-            foreach (string key in liststrIfModelIsnullerror)
+            foreach (string comment in liststrIfModelIsnullerror)
             {
-                string value = key;
-                builder.Append(value + "\n");
+                builder.Append(comment + "\n");
             }
             builderInsertUpdate.Append("\n#endregion");
           builder.Append( builderInsertUpdate);
@@ -411,16 +409,16 @@ builderInsertUpdate.Append("public int InsertUpdate(Model." + TableName + " mode
 
             strWhere.Append("\n           /// <returns>返回 datatable ，或者是 null</returns>");
             string list = "";
-            string str5 = "";
-            string str6 = "";
+            string expressions = "";
+            string paramDoc = "";
             for (int i = 1; i < table.Rows.Count; i++)
             {
-                str6 = "\n          ///<param name=\"" + table.Rows[i]["name"].ToString() + "\">[类型:" + table.Rows[i]["type"].ToString() + "] [备注：" + table.Rows[i]["description"].ToString() + "]</param>";
+                paramDoc = "\n          ///<param name=\"" + table.Rows[i]["name"].ToString() + "\">[类型:" + table.Rows[i]["type"].ToString() + "] [备注：" + table.Rows[i]["description"].ToString() + "]</param>";
                 str = str + "\n                 " + Expand.ToSearch(table.Rows[i]["Type"].ToString() + "," + table.Rows[i]["name"].ToString());
                 str = str + ",";
                 list = list + "," + Expand.ToSearchCanShu(table.Rows[i]["Type"].ToString() + "," + table.Rows[i]["name"].ToString());
-                str5 = str5 + ToSQLExpression(table.Rows[i]["Type"].ToString(), table.Rows[i]["name"].ToString()) + "\n";
-                strMain += str6;
+                expressions = expressions + ToSQLExpression(table.Rows[i]["Type"].ToString(), table.Rows[i]["name"].ToString()) + "\n";
+                strMain += paramDoc;
             }
             strWhere.Append("\n            public DataTable  GetList(" + str + " int PageIndex  =1,int PageSize = 100\n              ){\n");
             strWhere.Append("      try    {   List<SQLExpression> list = new List<SQLExpression>();\n");
@@ -439,20 +437,20 @@ builderInsertUpdate.Append("public int InsertUpdate(Model." + TableName + " mode
             strMain = "";
             strWhere.Append("\n           /// <returns>返回 datatable ，或者是 null</returns>");
      
-            str5 = "";
-            str6 = "";
+            expressions = "";
+            paramDoc = "";
             for (int i = 1; i < table.Rows.Count; i++)
             {
                 str = str + ",";
-                str6 = "\n          ///<param name=\"" + table.Rows[i]["name"].ToString() + "\">[类型:" + table.Rows[i]["type"].ToString() + "] [备注：" + table.Rows[i]["description"].ToString() + "]</param>";
+                paramDoc = "\n          ///<param name=\"" + table.Rows[i]["name"].ToString() + "\">[类型:" + table.Rows[i]["type"].ToString() + "] [备注：" + table.Rows[i]["description"].ToString() + "]</param>";
                 str = str + "\n                 " + Expand.ToSearch(table.Rows[i]["Type"].ToString() + "," + table.Rows[i]["name"].ToString());
           
-                str5 = str5 + ToSQLExpression(table.Rows[i]["Type"].ToString(), table.Rows[i]["name"].ToString()) + "\n";
-                strMain += str6;
+                expressions = expressions + ToSQLExpression(table.Rows[i]["Type"].ToString(), table.Rows[i]["name"].ToString()) + "\n";
+                strMain += paramDoc;
             }
             strWhere.Append("\n            public DataTable  GetList(ref SplitPage splitpage " + str + "\n              ){\n");
             strWhere.Append("      try    {   List<SQLExpression> list = new List<SQLExpression>();\n");
-            strWhere.Append(str5);
+            strWhere.Append(expressions);
             strWhere.Append("\r\n            return dal.GetList(list, ref splitpage).Tables[0];\r\n}\r\n            catch (Exception ex)\r\n            {\r\n                //ErrorLog.Insert(\"BLL\", ex);\r\n                return null;\r\n            }\r\n\r\n");
 
             strWhere.Append("\n}\n");
