@@ -255,8 +255,8 @@ public static class Expand
         List<TResult> list = new List<TResult>();
         if (dt == null)
             return list;
-        var rows = dt.Rows.Count;
-        for (int i = 0; i < rows; i++)
+        var rowCount = dt.Rows.Count;
+        for (int i = 0; i < rowCount; i++)
         {
             TResult instance = new TResult();
             foreach (DataColumn column in dt.Rows[i].Table.Columns)
